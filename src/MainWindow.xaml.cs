@@ -549,12 +549,12 @@ namespace R4267_test
             }
             else if (rx[0] == Commands["RunMode"])
             {
-                ((RunMode.Children[1] as ComboBox).SelectedIndex = (Int32)rx[1]);
+                (RunMode.Children[1] as ComboBox).SelectedIndex = (Int32)rx[1];
                 AddRx(rx[0] << 8 | rx[1]);
             }
             else if (rx[0] == Commands["MmoMode"])
             {
-                ((MmoMode.Children[1] as ComboBox).SelectedIndex = rx[1]);
+                (MmoMode.Children[1] as ComboBox).SelectedIndex = rx[1];
                 AddRx(rx[0] << 8 | rx[1]);
             }
             else if (rx[0] == Commands["AutoDetect"])
@@ -877,6 +877,15 @@ namespace R4267_test
         private void ComboClick(object sender, EventArgs e)
         {
             UpdatePort();
+        }
+
+        /// <summary>
+        /// Lists the serial ports present now, so that a board plugged in after start appears.
+        /// </summary>
+        private void UpdatePort()
+        {
+            ComPorts = SerialPort.GetPortNames().Distinct().ToDictionary(name => name);
+            this.PortListCombo.ItemsSource = ComPorts;
         }
         /// <summary>
         /// Readボタンの親でもあるグリッドは以下の形
