@@ -44,9 +44,10 @@ namespace R4267_test
             // lastFs starts at 0, so the first sample always starts a segment at count 0, time 0.
             if (lastFs != Fs)
             {
+                // The new segment starts where the samples at the previous rate end.
+                changeTime = (lastFs == 0) ? 0 : changeTime + (sampleCount - changeCount) / (double)lastFs;
                 lastFs = Fs;
                 changeCount= sampleCount;
-                changeTime = sampleTime;
             }
             // Elapsed time is piecewise: each run at one rate continues from where the last ended.
             // Example: 1000 samples at 1000 Hz reach 1.0 s; at 2000 Hz, 100 more samples add 0.05

@@ -770,12 +770,12 @@ namespace R4267_test
             }
             else if (rx[0] == 0xFE)
             {
-                if ((rx[1] & 0x04) == 0b1000)
+                if ((rx[1] & 0x08) == 0b1000)
                 {
                     // The error flags are bits in the data byte. Each flag lights its own
                     // indicator independently.
-                    Application.Current.Resources["FramingErrorBrush"] = new SolidColorBrush(Colors.Red);
-                    ClearError("FramingErrorBrush");
+                    Application.Current.Resources["NoiseErrorBrush"] = new SolidColorBrush(Colors.Red);
+                    ClearError("NoiseErrorBrush");
                     AddRx(rx[0] << 8 | rx[1]);
                 }
 

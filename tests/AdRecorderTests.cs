@@ -24,4 +24,25 @@ public class AdRecorderTests
             "2," + (2 / 4000.0) + ",4000,0,5,291,1110",
         }, lines);
     }
+
+    [Fact]
+    public void RecordAD_TimeContinuesFromTheEndOfTheLastRate()
+    {
+        string fileName = Path.GetTempFileName();
+        var recorder = new AdRecorder(fileName);
+        for (int i = 0; i < 1000; i++)
+        {
+            recorder.RecordAD(0, 0, 1000, false, 0);
+        }
+        for (int i = 0; i < 101; i++)
+        {
+            recorder.RecordAD(0, 0, 2000, false, 0);
+        }
+        recorder.Close();
+
+        string[] lines = File.ReadAllLines(fileName);
+        File.Delete(fileName);
+        Assert.Equal("1000,1,2000,0,0,0,0", lines[1001]);
+        Assert.Equal("1100," + 1.05 + ",2000,0,0,0,0", lines[1101]);
+    }
 }
