@@ -869,6 +869,17 @@ namespace R4267_test
         }
 
         /// <summary>
+        /// Ctrl+Shift+D shows or hides the NJRCMD panel, which starts hidden.
+        /// </summary>
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.D && Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift))
+            {
+                this.NJRCMD.Visibility = (this.NJRCMD.Visibility == Visibility.Visible) ? Visibility.Hidden : Visibility.Visible;
+            }
+        }
+
+        /// <summary>
         /// コンボボックスがクリックされたときの処理
         /// 使用できるシリアルポートの抽出結果をコンボボックスにセットする
         /// </summary>
