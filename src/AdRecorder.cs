@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -56,7 +57,7 @@ namespace R4267_test
             int n = (noise) ? 1 : 0;
             string out_string =
                 sampleCount.ToString() + ","
-                + sampleTime.ToString() + ","
+                + sampleTime.ToString(CultureInfo.InvariantCulture) + ","
                 + Fs.ToString() + ","
                 + n.ToString() + ","
                 + ch.ToString() + ","

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using R4267_test;
 using Xunit;
@@ -20,8 +21,8 @@ public class AdRecorderTests
         {
             "Sample,Time,Fs,Noise,CH,I,Q",
             "0,0,4000,0,3,2048,2047",
-            "1," + (1 / 4000.0) + ",4000,1,3,4095,1",
-            "2," + (2 / 4000.0) + ",4000,0,5,291,1110",
+            "1,0.00025,4000,1,3,4095,1",
+            "2,0.0005,4000,0,5,291,1110",
         }, lines);
     }
 
@@ -43,6 +44,31 @@ public class AdRecorderTests
         string[] lines = File.ReadAllLines(fileName);
         File.Delete(fileName);
         Assert.Equal("1000,1,2000,0,0,0,0", lines[1001]);
-        Assert.Equal("1100," + 1.05 + ",2000,0,0,0,0", lines[1101]);
+        Assert.Equal("1100,1.05,2000,0,0,0,0", lines[1101]);
+    }
+
+    [Fact]
+    public void RecordAD_WritesTimeWithADotUnderACommaDecimalCulture()
+    {
+        var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        culture.NumberFormat.NumberDecimalSeparator = ",";
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = culture;
+        string fileName = Path.GetTempFileName();
+        try
+        {
+            var recorder = new AdRecorder(fileName);
+            recorder.RecordAD(0, 0, 4000, false, 0);
+            recorder.RecordAD(0, 0, 4000, false, 0);
+            recorder.Close();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
+
+        string[] lines = File.ReadAllLines(fileName);
+        File.Delete(fileName);
+        Assert.Equal("1,0.00025,4000,0,0,0,0", lines[2]);
     }
 }
