@@ -423,10 +423,10 @@ namespace R4267_test
                             if ((Buffer[1] & 0x80) == 0x00)
                             {
                                 // This handler runs on a serial worker thread, so UI changes are
-                                // marshalled to the dispatcher. Invoke waits until UpdateUI
-                                // returns, so Buffer is not overwritten while it is still being
-                                // read.
-                                this.Dispatcher.Invoke(UpdateUI, new object[] { Buffer });
+                                // marshalled to the dispatcher. BeginInvoke does not wait for the
+                                // UI thread, which may be blocked in Serial.Close, so UpdateUI gets
+                                // its own copy of the pair while Buffer is read into again.
+                                this.Dispatcher.BeginInvoke(UpdateUI, new object[] { new byte[] { Buffer[0], Buffer[1] } });
                             }
                         }
                     }
