@@ -38,6 +38,8 @@ namespace R4267_test
 
         // ADデータを記録する際に使用
         private AdRecorder adRecorder = null;
+        // The receive thread records and the UI thread closes, so both take this lock.
+        private readonly object adRecorderLock = new object();
         private string RecordFileName;
 
         private float rawDrawTime = 0.2f;
@@ -467,10 +469,13 @@ namespace R4267_test
 
                             // Samples are recorded only while a recorder exists, that is between
                             // RECORD and STOP.
-                            if (this.adRecorder != null)
+                            lock (this.adRecorderLock)
                             {
-                                //record process
-                                adRecorder.RecordAD(I, Q, this.rawSampleRate * 1000, sensIncludeFlag, mode);
+                                if (this.adRecorder != null)
+                                {
+                                    //record process
+                                    adRecorder.RecordAD(I, Q, this.rawSampleRate * 1000, sensIncludeFlag, mode);
+                                }
                             }
 
                             AdRxCount++;
@@ -866,6 +871,15 @@ namespace R4267_test
             {
                 UpdateDetBufTimer.Dispose();
             }
+            // A recording still running is closed, so its last rows reach the file.
+            lock (this.adRecorderLock)
+            {
+                if (this.adRecorder != null)
+                {
+                    this.adRecorder.Close();
+                    this.adRecorder = null;
+                }
+            }
         }
 
         /// <summary>
@@ -1206,8 +1220,11 @@ namespace R4267_test
                         button.Content = "RECORD";
                         // The recorder is closed and cleared here, so the receive loop stops
                         // writing to it.
-                        this.adRecorder.Close();
-                        this.adRecorder = null;
+                        lock (this.adRecorderLock)
+                        {
+                            this.adRecorder.Close();
+                            this.adRecorder = null;
+                        }
                     }
                     break;
                 default:
