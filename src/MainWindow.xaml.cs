@@ -251,7 +251,7 @@ namespace R4267_test
                 if (somegrid is Grid)
                 {
                     Grid grid = somegrid as Grid;
-                    string gridname = (somegrid as Grid).Name;
+                    string gridname = grid.Name;
                     // The tooltip language follows the UI culture: ja-JP uses the "jp" table and
                     // every other culture uses "en". Tooltips are looked up by grid or button
                     // name.
@@ -272,10 +272,10 @@ namespace R4267_test
                     // Only the COMMANDS grid holds buttons that get tooltips of their own.
                     if (gridname == "COMMANDS")
                     {
-                        foreach (object gridceChild in grid.Children)
+                        foreach (object gridChild in grid.Children)
                         {
-                            Button button = gridceChild as Button;
-                            string buttonname = (gridceChild as Button).Name;
+                            Button button = gridChild as Button;
+                            string buttonname = button.Name;
                             if (lang == "ja-JP")
                             {
                                 if (json["jp"].ContainsKey(buttonname))
