@@ -1141,10 +1141,10 @@ namespace R4267_test
 
                         // Y ticks run from 0 to 0x1000 in steps of 0x100 (17 ticks) to cover the
                         // 12-bit sample range.
-                        var adStr3 = Enumerable.Range(0, 0x11).Select(num => (double)(num * 0x100)).ToArray();
+                        var adTickPositions = Enumerable.Range(0, 0x11).Select(num => (double)(num * 0x100)).ToArray();
 
-                        var adStr = Enumerable.Select(adStr3, x => x.ToString()).ToArray();
-                        this.PlotArea.Plot.YTicks(adStr3, adStr);
+                        var adTickLabels = adTickPositions.Select(x => x.ToString()).ToArray();
+                        this.PlotArea.Plot.YTicks(adTickPositions, adTickLabels);
                         this.PlotArea.Plot.SetAxisLimitsY(0, 0x1000);
                         this.PlotArea.Plot.SetAxisLimitsX(0, (int)(rawDrawTime * this.rawSampleRate * 1000) - 1);
 
