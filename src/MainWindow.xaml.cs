@@ -554,7 +554,7 @@ namespace R4267_test
             }
             else if (rx[0] == Commands["RunMode"])
             {
-                (RunMode.Children[1] as ComboBox).SelectedIndex = (Int32)rx[1];
+                (RunMode.Children[1] as ComboBox).SelectedIndex = rx[1];
                 AddRx(rx[0] << 8 | rx[1]);
             }
             else if (rx[0] == Commands["MmoMode"])
@@ -654,7 +654,7 @@ namespace R4267_test
                 // An empty box is taken as zero for the missing half.
                 if (inbox.Text == "")
                 {
-                    inbox.Text = ((int)(rx[1] << 7)).ToString();
+                    inbox.Text = (rx[1] << 7).ToString();
                 }
                 else
                 {
@@ -662,7 +662,7 @@ namespace R4267_test
                     // base command and the low half with command+1. Only the high seven bits are
                     // replaced here and the low seven already shown are kept. For example, 1000
                     // arrives as 0x07 (7 × 128 = 896) and 0x68 (104).
-                    inbox.Text = (((Int16.Parse(inbox.Text)) & 0x7f) | (int)(rx[1] << 7)).ToString();
+                    inbox.Text = (((Int16.Parse(inbox.Text)) & 0x7f) | (rx[1] << 7)).ToString();
                 }
                 AddRx(rx[0] << 8 | rx[1]);
 
@@ -673,13 +673,13 @@ namespace R4267_test
 
                 if (inbox.Text == "")
                 {
-                    inbox.Text = ((int)rx[1]).ToString();
+                    inbox.Text = rx[1].ToString();
                 }
                 else
                 {
                     // The low half replaces bits 0 to 6 and keeps bits 7 to 13 (mask 0x3f80), so
                     // the two halves can arrive in either order.
-                    inbox.Text = ((Int16.Parse(inbox.Text) & 0x3f80) | ((int)rx[1])).ToString();
+                    inbox.Text = ((Int16.Parse(inbox.Text) & 0x3f80) | rx[1]).ToString();
                 }
                 AddRx(rx[0] << 8 | rx[1]);
             }
@@ -689,11 +689,11 @@ namespace R4267_test
 
                 if (inbox.Text == "")
                 {
-                    inbox.Text = ((int)(rx[1] << 7)).ToString();
+                    inbox.Text = (rx[1] << 7).ToString();
                 }
                 else
                 {
-                    inbox.Text = (((Int16.Parse(inbox.Text)) & 0x7f) | (int)(rx[1] << 7)).ToString();
+                    inbox.Text = (((Int16.Parse(inbox.Text)) & 0x7f) | (rx[1] << 7)).ToString();
                 }
                 AddRx(rx[0] << 8 | rx[1]);
 
@@ -703,11 +703,11 @@ namespace R4267_test
                 TextBox inbox = ((TextBox)FadeOutTime.Children[1]);
                 if (inbox.Text == "")
                 {
-                    inbox.Text = ((int)(rx[1])).ToString();
+                    inbox.Text = rx[1].ToString();
                 }
                 else
                 {
-                    inbox.Text = ((Int16.Parse(inbox.Text) & 0x3f80) | ((int)rx[1])).ToString();
+                    inbox.Text = ((Int16.Parse(inbox.Text) & 0x3f80) | rx[1]).ToString();
                 }
                 AddRx(rx[0] << 8 | rx[1]);
             }
@@ -717,11 +717,11 @@ namespace R4267_test
 
                 if (inbox.Text == "")
                 {
-                    inbox.Text = ((int)(rx[1] << 7)).ToString();
+                    inbox.Text = (rx[1] << 7).ToString();
                 }
                 else
                 {
-                    inbox.Text = (((Int16.Parse(inbox.Text)) & 0x7f) | (int)(rx[1] << 7)).ToString();
+                    inbox.Text = (((Int16.Parse(inbox.Text)) & 0x7f) | (rx[1] << 7)).ToString();
                 }
                 AddRx(rx[0] << 8 | rx[1]);
             }
@@ -731,11 +731,11 @@ namespace R4267_test
 
                 if (inbox.Text == "")
                 {
-                    inbox.Text = ((int)(rx[1])).ToString();
+                    inbox.Text = rx[1].ToString();
                 }
                 else
                 {
-                    inbox.Text = ((Int16.Parse(inbox.Text) & 0x3f80) | ((int)rx[1])).ToString();
+                    inbox.Text = ((Int16.Parse(inbox.Text) & 0x3f80) | rx[1]).ToString();
                 }
                 AddRx(rx[0] << 8 | rx[1]);
             }
@@ -932,14 +932,14 @@ namespace R4267_test
                 case "SEND":
                     {
                         Grid parentGrid = button.Parent as Grid;
-                        string instanceName = (parentGrid as Grid).Name.ToString();
+                        string instanceName = parentGrid.Name;
 
                         if (instanceName == "FadeInTime" ||
                             instanceName == "FadeOutTime" ||
                             instanceName == "DetectHoldTime"
                                         )
                         {
-                            if (!int.TryParse((parentGrid.Children[1] as TextBox).Text.ToString(), out int inputFrameMilliSec))
+                            if (!int.TryParse((parentGrid.Children[1] as TextBox).Text, out int inputFrameMilliSec))
                             {
                                 break;
                             }
@@ -985,7 +985,7 @@ namespace R4267_test
                 case "READ":
                     {
                         Grid parentGrid = button.Parent as Grid;
-                        string instanceName = (parentGrid as Grid).Name.ToString();
+                        string instanceName = parentGrid.Name;
 
                         if (instanceName == "FadeInTime" ||
                             instanceName == "FadeOutTime" ||
