@@ -1098,7 +1098,7 @@ namespace R4267_test
                         if (Serial.IsOpen)
                         {
                             byte[] tx = {
-                        0xd2,
+                        Commands["AdMode"],
                         0x01,
 
                     };
@@ -1112,7 +1112,7 @@ namespace R4267_test
                         if (Serial.IsOpen)
                         {
                             byte[] tx = {
-                        0xd2,
+                        Commands["AdMode"],
                         0x00,
                     };
                             AddTx(tx[0] << 8 | tx[1]);
