@@ -316,8 +316,7 @@ namespace R4267_test
                     {
                         // コンボボックスからポート名を生成し
                         // シリアルポート名にセットし、ポートを開く
-                        string comPortValue = this.PortListCombo.SelectedValue as string;
-                        this.Serial.PortName = comPortValue;
+                        this.Serial.PortName = this.PortListCombo.SelectedValue as string;
                         this.Serial.Open();
 
                         this.nowDet = 0;
@@ -496,7 +495,7 @@ namespace R4267_test
                     }
                 }
             }
-            catch (InvalidOperationException ee)
+            catch (InvalidOperationException)
             {
 
             }
