@@ -455,10 +455,10 @@ namespace R4267_test
                             int Q = ((Buffer[3] & 0x0f) << 8) | Buffer[4];
 
                             // Bit 6 of the first data byte is a flag that is passed on to the
-                            // recorder. The upper nibble of the third data byte is a mode value
-                            // that is recorded with the sample.
+                            // recorder. The upper nibble of the third data byte is the channel,
+                            // recorded with the sample.
                             bool sensIncludeFlag = (((Buffer[1] & 0x40) >> 6) == 1);
-                            int mode = ((Buffer[3] & 0xf0) >> 4);
+                            int ch = ((Buffer[3] & 0xf0) >> 4);
 
                             // Samples go into the *2 buffers first. The plotted IDrawBuf and
                             // QDrawBuf change only when a full window has arrived, so the chart
@@ -473,7 +473,7 @@ namespace R4267_test
                                 if (this.adRecorder != null)
                                 {
                                     //record process
-                                    adRecorder.RecordAD(I, Q, this.rawSampleRate * 1000, sensIncludeFlag, mode);
+                                    adRecorder.RecordAD(I, Q, this.rawSampleRate * 1000, sensIncludeFlag, ch);
                                 }
                             }
 
